@@ -41,6 +41,8 @@ namespace NotionLiteBaseUtil
 
 		private int SearchPort { get { return 30303; } }
 
+		private IPAddress BroadcastAddress { get { return IPAddress.Parse(Properties.Settings.Default.BroadcastAddress); } }
+
 		private int DataPort { get { return 51123; } }
 
 		private byte[] SearchRequestLegacy { get { return Encoding.ASCII.GetBytes("Discovery: Who is out there?\x0\n"); } }
@@ -113,8 +115,8 @@ namespace NotionLiteBaseUtil
 				{
 					// Both the legacy and the current discovery request go out, so devices
 					// answering either one are found in the same pass.
-					await client.SendAsync(this.SearchRequestLegacy, this.SearchRequestLegacy.Length, new IPEndPoint(IPAddress.Broadcast, this.SearchPort));
-					await client.SendAsync(this.SearchRequest, this.SearchRequest.Length, new IPEndPoint(IPAddress.Broadcast, this.SearchPort));
+					await client.SendAsync(this.SearchRequestLegacy, this.SearchRequestLegacy.Length, new IPEndPoint(this.BroadcastAddress, this.SearchPort));
+					await client.SendAsync(this.SearchRequest, this.SearchRequest.Length, new IPEndPoint(this.BroadcastAddress, this.SearchPort));
 					string foundThis = Encoding.ASCII.GetString(this.SearchRequest);
 					string foundThisLegacy = Encoding.ASCII.GetString(this.SearchRequestLegacy);
 					while (true)
@@ -348,7 +350,7 @@ namespace NotionLiteBaseUtil
 					string response = "";
 					// The setup is broadcast rather than sent to the device's address, so it still
 					// reaches a device whose current IP settings are unreachable from this host.
-					await client.SendAsync(setupData, setupData.Length, new IPEndPoint(IPAddress.Broadcast, this.SearchPort));
+					await client.SendAsync(setupData, setupData.Length, new IPEndPoint(this.BroadcastAddress, this.SearchPort));
 					while (true)
 					{
 						Task<UdpReceiveResult> bytesInRead = client.ReceiveAsync();

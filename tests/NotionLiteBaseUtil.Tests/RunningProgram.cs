@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -7,19 +8,43 @@ using System.Windows.Forms;
 namespace NotionLiteBaseUtil.Tests
 {
     /// <summary>
-    /// Runs the program's own entry point on a UI thread of its own, so a test can act on its
-    /// windows as a user does while the program's message loop keeps running.
+    /// Runs the program's own entry point on the UI thread, so a test can act on its windows as a
+    /// user does while the program's message loop keeps running.
     /// </summary>
     internal sealed class RunningProgram : IDisposable
     {
-        private readonly Thread uiThread;
+        // Mono's WindowsFormsSynchronizationContext posts to a control of the first UI thread, so
+        // every run of the program shares one UI thread.
+        private static readonly BlockingCollection<Action> UiWork = StartUiThread();
+
+        private readonly ManualResetEventSlim exited = new ManualResetEventSlim();
 
         public RunningProgram()
         {
-            this.uiThread = new Thread(() => typeof(NotionLiteBaseUtil).Assembly.EntryPoint.Invoke(null, null));
-            this.uiThread.SetApartmentState(ApartmentState.STA);
-            this.uiThread.Start();
+            // No test sends to the broadcast address: searches and set-ups go to the stand-in.
+            Properties.Settings.Default["BroadcastAddress"] = BaseUnits.Address;
+            UiWork.Add(() =>
+            {
+                typeof(NotionLiteBaseUtil).Assembly.EntryPoint.Invoke(null, null);
+                this.exited.Set();
+            });
             this.MainForm = (NotionLiteBaseUtil)this.WaitForWindow(form => form is NotionLiteBaseUtil);
+        }
+
+        private static BlockingCollection<Action> StartUiThread()
+        {
+            var work = new BlockingCollection<Action>();
+            var uiThread = new Thread(() =>
+            {
+                foreach (Action action in work.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            });
+            uiThread.IsBackground = true;
+            uiThread.SetApartmentState(ApartmentState.STA);
+            uiThread.Start();
+            return work;
         }
 
         public NotionLiteBaseUtil MainForm { get; private set; }
@@ -61,14 +86,30 @@ namespace NotionLiteBaseUtil.Tests
             throw new TimeoutException("No such window opened");
         }
 
+        public string StatusAfterSearch()
+        {
+            this.Click(this.MainForm, "searchToolStripMenuItem");
+            return this.StatusOnceSearchEnds();
+        }
+
+        public string StatusOnceSearchEnds()
+        {
+            string status;
+            while ((status = this.Ui(() => Field<ToolStripStatusLabel>(this.MainForm, "statusLabel").Text)) == "Searching...")
+            {
+                Thread.Sleep(100);
+            }
+            return status;
+        }
+
         public bool Exited()
         {
-            return this.uiThread.Join(TimeSpan.FromSeconds(10));
+            return this.exited.Wait(TimeSpan.FromSeconds(10));
         }
 
         public void Dispose()
         {
-            if (this.uiThread.IsAlive)
+            if (!this.exited.IsSet)
             {
                 this.MainForm.BeginInvoke(new Action(() => Application.Exit()));
                 this.Exited();
