@@ -1,6 +1,7 @@
 // Stand-in for the base units, which cannot be had here. One process plays the units named on its
 // command line (host name, MAC, IPv4 address, feature flags), bound to UDP port 30303, and answers
-// each discovery request with one reply per unit, laid out as DiscoveryMessage reads it.
+// each discovery request with one reply per unit, laid out as DiscoveryMessage reads it. The unit
+// a set-up command names by its MAC applies the command's settings and acks it.
 // baseunit.sh beside it builds it and runs it in a network namespace of its own.
 // Usage: mono BaseUnit.exe HOSTNAME,MAC,IPV4,FLAGS ...   e.g. IMC_1001,02:00:00:00:10:01,10.30.30.11,3
 using System;
@@ -9,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace BaseUnitStandIn
 {
@@ -60,6 +62,25 @@ namespace BaseUnitStandIn
             return reply.ToArray();
         }
 
+        /// <summary>
+        /// "DHCP":"OFF" makes baseIP the unit's address; "DHCP":"ON" keeps it. The settings taken
+        /// go to the stand-in's log.
+        /// </summary>
+        private void Apply(string settings)
+        {
+            if (Setting(settings, "DHCP") == "OFF")
+            {
+                this.ipv4 = IPAddress.Parse(Setting(settings, "baseIP"));
+            }
+            Console.WriteLine("{0}: DHCP {1}, address {2}, gateway {3}, DNS {4}, mask {5}", this.hostName, Setting(settings, "DHCP"),
+                this.ipv4, Setting(settings, "gateIP"), Setting(settings, "dnsIP"), Setting(settings, "mask"));
+        }
+
+        private static string Setting(string settings, string name)
+        {
+            return Regex.Match(settings, "\"" + name + "\":\"([^\"]*)\"").Groups[1].Value;
+        }
+
         private static byte[] Field(byte tag, byte[] value)
         {
             return new[] { tag }.Concat(value).Concat(new byte[] { 0x0d, 0x0a }).ToArray();
@@ -83,6 +104,18 @@ namespace BaseUnitStandIn
                         {
                             byte[] reply = unit.DiscoveryReply();
                             socket.Send(reply, reply.Length, sender);
+                        }
+                    }
+                    // A set-up command: its first line ends in "Command", then the MAC line, then
+                    // the JSON settings. A MAC that no unit here has gets no reply.
+                    else if (lines.Length == 3 && lines[0].EndsWith(" Command"))
+                    {
+                        BaseUnit unit = units.FirstOrDefault(candidate => candidate.mac == lines[1].Trim().ToUpperInvariant());
+                        if (unit != null)
+                        {
+                            unit.Apply(lines[2]);
+                            byte[] ack = Encoding.ASCII.GetBytes("{\"r\":\"ack\"}");
+                            socket.Send(ack, ack.Length, sender);
                         }
                     }
                 }

@@ -54,52 +54,71 @@ namespace NotionLiteBaseUtil.Tests
             return (T)this.MainForm.Invoke(action);
         }
 
+        public void Ui(Action action)
+        {
+            this.MainForm.Invoke(action);
+        }
+
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         /// <summary>
-        /// Clicks a menu item or button of a window, as the mouse would.
+        /// Clicks a menu item or button of a window, as the mouse would; it does not wait for what
+        /// the click does, since that may be a modal window.
         /// </summary>
         public void Click(object owner, string name)
         {
-            this.Ui(() =>
+            object control = Field<object>(owner, name);
+            this.MainForm.BeginInvoke(new Action(() =>
             {
-                object control = Field<object>(owner, name);
                 (control as ToolStripItem)?.PerformClick();
                 (control as Button)?.PerformClick();
-                return true;
-            });
+            }));
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(15); !condition(); Thread.Sleep(50))
+            {
+                if (DateTime.Now > end)
+                {
+                    throw new TimeoutException("Waited in vain");
+                }
+            }
         }
 
         public Form WaitForWindow(Func<Form, bool> match)
         {
-            for (DateTime end = DateTime.Now.AddSeconds(15); DateTime.Now < end; Thread.Sleep(50))
-            {
-                Form found = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(form => form.IsHandleCreated && match(form));
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            throw new TimeoutException("No such window opened");
+            Form found = null;
+            WaitFor(() => (found = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(form => form.IsHandleCreated && match(form))) != null);
+            return found;
+        }
+
+        /// <summary>
+        /// Waits for a message box with this caption and closes it.
+        /// </summary>
+        public void Dismiss(string caption)
+        {
+            Form message = this.WaitForWindow(form => form != this.MainForm && form.Text == caption);
+            message.Invoke(new Action(message.Close));
         }
 
         public string StatusAfterSearch()
         {
+            this.StatusOnceSearchEnds();
             this.Click(this.MainForm, "searchToolStripMenuItem");
             return this.StatusOnceSearchEnds();
         }
 
+        /// <summary>
+        /// Search is disabled while a search or set-up runs.
+        /// </summary>
         public string StatusOnceSearchEnds()
         {
-            string status;
-            while ((status = this.Ui(() => Field<ToolStripStatusLabel>(this.MainForm, "statusLabel").Text)) == "Searching...")
-            {
-                Thread.Sleep(100);
-            }
-            return status;
+            WaitFor(() => this.Ui(() => Field<ToolStripMenuItem>(this.MainForm, "searchToolStripMenuItem").Enabled));
+            return this.Ui(() => Field<ToolStripStatusLabel>(this.MainForm, "statusLabel").Text);
         }
 
         public bool Exited()

@@ -42,8 +42,7 @@ namespace NotionLiteBaseUtil.Tests
             {
                 holder.Bind(new IPEndPoint(IPAddress.Any, 30303));
                 program.Click(program.MainForm, "searchToolStripMenuItem");
-                Form message = program.WaitForWindow(form => form != program.MainForm && form.Text == "NotionLite: Base Utility");
-                message.Invoke(new Action(message.Close));
+                program.Dismiss("NotionLite: Base Utility");
 
                 Assert.Equal("Search failed", program.StatusOnceSearchEnds());
                 Assert.Contains("Error: UDPBroadcast", File.ReadAllLines(CLogFile.Filename).Last());
