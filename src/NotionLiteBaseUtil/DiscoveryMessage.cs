@@ -233,9 +233,8 @@ namespace NotionLiteBaseUtil
 
             for (int i = 0; i < 8; i++)
             {
-                // Each group is read as a little-endian 16-bit value on little-endian hosts, with
-                // no leading zeros.
-                ipString += BitConverter.ToInt16(IPv6bytes,i << 1).ToString("X");
+                // Each group is read as a big-endian 16-bit value, as sent, with no leading zeros.
+                ipString += ((IPv6bytes[i << 1] << 8) | IPv6bytes[(i << 1) + 1]).ToString("X");
                 if (i < 7) // avoid trailing ':'
                     ipString += ':';
             }

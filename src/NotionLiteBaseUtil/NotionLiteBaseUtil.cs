@@ -29,7 +29,7 @@ namespace NotionLiteBaseUtil
 		public NotionLiteBaseUtil()
 		{
 			LocRM = new ResourceManager("NotionLiteBaseUtil.NotionLiteBaseUtilStrings", typeof(NotionLiteBaseUtil).Assembly);
-			Devices = new Dictionary<string, DiscoveryMessage>();
+			Devices = new ConcurrentDictionary<string, DiscoveryMessage>();
 
 			InitializeComponent();
 			this.devicesTreeView.Nodes.Add("root", NotionLiteBaseUtil.LocRM.GetString("Devices"));
@@ -37,7 +37,7 @@ namespace NotionLiteBaseUtil
 		#endregion
 
 
-		private Dictionary<string, DiscoveryMessage> Devices { get; set; }
+		private ConcurrentDictionary<string, DiscoveryMessage> Devices { get; set; }
 
 		private int SearchPort { get { return 30303; } }
 
@@ -257,7 +257,7 @@ namespace NotionLiteBaseUtil
 					}
 					else
 					{
-						this.Devices.Add(reply.HostName, reply);
+						this.Devices.TryAdd(reply.HostName, reply);
 					}
 
 					this.UpdateTree(reply);
@@ -433,12 +433,11 @@ namespace NotionLiteBaseUtil
 								}
 								if (bytesInRead.IsCompleted)
 								{
-									// A ReadAsync result of 0 means the peer closed the stream;
-									// that is not negative, so the loop keeps reading until the 3
-									// s timeout.
-									if (bytesInRead.Result < 0)
+									// A ReadAsync result of 0 means the peer closed the stream
+									// without the OK reply, so no more will come.
+									if (bytesInRead.Result <= 0)
 									{
-										continue;
+										break;
 									}
 									// Add to the end of the response buffer
 									response += Encoding.ASCII.GetString(responseData, 0, bytesInRead.Result);

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using System.Text;
 using Xunit;
 
@@ -37,6 +38,14 @@ namespace NotionLiteBaseUtil.Tests
 
             Assert.Equal("02:00:00:00:10:01", message.MacAddress);
             Assert.Null(message.IPv4);
+        }
+
+        [Fact]
+        public void IPv6AddressKeepsTheByteOrderSent()
+        {
+            var message = new DiscoveryMessage(Field(6, IPAddress.Parse("2001:db8::1").GetAddressBytes()));
+
+            Assert.Equal(IPAddress.Parse("2001:db8::1"), message.IPv6Address);
         }
 
         [Fact]
