@@ -12,7 +12,7 @@ namespace NotionLiteBaseUtil
     /// </summary>
     internal class DiscoveryMessage
     {
-        public bool IsTrucated
+        public bool IsTruncated
         {
             get;
             set;
@@ -90,7 +90,7 @@ namespace NotionLiteBaseUtil
 
                     // Parsing stops here; fields after this byte stay unset.
                     case 1: // If the message has been truncated, quit the parse
-                        IsTrucated = true;
+                        IsTruncated = true;
                         return;
 
                     case 2: // get the mac address

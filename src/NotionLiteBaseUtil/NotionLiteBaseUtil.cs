@@ -246,7 +246,7 @@ namespace NotionLiteBaseUtil
 			var reply = new DiscoveryMessage(raw);
 			// Truncated replies and devices without the Lite flag are dropped silently and never
 			// appear in the tree.
-			if (!reply.IsTrucated)
+			if (!reply.IsTruncated)
 			{
 				if (reply.Flags.HasFlag(FeatureFlags.Lite))
 				{

@@ -19,7 +19,7 @@ namespace NotionLiteBaseUtil.Tests
         {
             var message = new DiscoveryMessage(Field(2, new byte[] { 2, 0, 0, 0, 0x10, 1 }).Concat(new byte[] { 1 }).Concat(Field(4, Encoding.ASCII.GetBytes("IMC_1"))).ToArray());
 
-            Assert.True(message.IsTrucated);
+            Assert.True(message.IsTruncated);
             Assert.Equal("02:00:00:00:10:01", message.MacAddress);
             Assert.Null(message.HostName);
         }
