@@ -203,21 +203,21 @@ namespace NotionLiteBaseUtil
                         if (i + 4 >= messageData.Length)
                             break;
 
-                        uint futureFlags = 0;
+                        uint readFlags = 0;
                         // New-style tags add the FutureFlags bit on top of the read flags.
                         FeatureFlags tempFlags = (messageData[i] == 0xe2) ? FeatureFlags.FutureFlags : FeatureFlags.Unknown;
 
                         // Reads from the last byte down, so bytes 01 00 00 00 give 0x00000001.
                         for (int j = i + 4; j > i; j--)
                         {
-                            futureFlags <<= 8;
-                            futureFlags += messageData[j];
+                            readFlags <<= 8;
+                            readFlags += messageData[j];
                         }
 
                         i += 4;
 
                         if (i < messageData.Length && messageData[i] == 0x0d) i++; // Skip over the EndOfLine marker if it is there
-                        tempFlags |= (FeatureFlags)futureFlags;
+                        tempFlags |= (FeatureFlags)readFlags;
                         Flags = tempFlags;
                         break;
 
