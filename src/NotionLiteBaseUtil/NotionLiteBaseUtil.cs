@@ -152,7 +152,7 @@ namespace NotionLiteBaseUtil
 				{
 					if (client != null)
 					{
-						((IDisposable)client).Dispose();
+						client.Dispose();
 					}
 				}
 			}
@@ -221,7 +221,7 @@ namespace NotionLiteBaseUtil
 				{
 					if (client != null)
 					{
-						((IDisposable)client).Dispose();
+						client.Dispose();
 					}
 				}
 			}
@@ -385,7 +385,7 @@ namespace NotionLiteBaseUtil
 				{
 					if (client != null)
 					{
-						((IDisposable)client).Dispose();
+						client.Dispose();
 					}
 				}
 			}
