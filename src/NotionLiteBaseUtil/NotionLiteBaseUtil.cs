@@ -295,7 +295,7 @@ namespace NotionLiteBaseUtil
 						// Command layout: proof header line, MAC line, then the JSON settings. The
 						// device finds its command by these, since it goes out by broadcast.
 						string cmd = CommandProofString + this.GetMac(selectedNode) + "\r\n" + this.BuildSetupMessage(dlg, this.GetSerialNumber(selectedNode));
-						byte[] cmdBytes = Encoding.ASCII.GetBytes(CommandProofString + this.GetMac(selectedNode) + "\r\n" + this.BuildSetupMessage(dlg, this.GetSerialNumber(selectedNode)));
+						byte[] cmdBytes = Encoding.ASCII.GetBytes(cmd);
 
 						if (await this.SendSetup(cmdBytes))
 						{
@@ -334,8 +334,7 @@ namespace NotionLiteBaseUtil
 		private string BuildSetupMessage(ConfigureDialog dlg, string serialNumber)
 		{
 			string template = "{{\"url\":\"{0}\",\"port\":{1},\"bs\":\"{2}\",\"DHCP\":\"{3}\",\"baseIP\":\"{4}\",\"gateIP\":\"{5}\",\"dnsIP\":\"{6}\",\"mask\":\"{7}\"}}";
-			string result = String.Format(template, "", 80, serialNumber, dlg.DhcpEnabled ? "ON" : "OFF", dlg.IP ?? IPAddress.None, dlg.GatewayAddress ?? IPAddress.None, dlg.DnsAddress ?? IPAddress.None, dlg.SubnetMask ?? IPAddress.None);
-			return result;
+			return String.Format(template, "", 80, serialNumber, dlg.DhcpEnabled ? "ON" : "OFF", dlg.IP ?? IPAddress.None, dlg.GatewayAddress ?? IPAddress.None, dlg.DnsAddress ?? IPAddress.None, dlg.SubnetMask ?? IPAddress.None);
 		}
 
 		private async Task<bool> SendSetup(byte[] setupData)

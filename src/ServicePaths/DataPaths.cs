@@ -18,8 +18,7 @@ namespace ServicePaths
 				{
 					// Strips the last path segment after the final backslash, keeping the trailing
 					// backslash, so the path is one level above CommonAppDataPath.
-					string sPath = Application.CommonAppDataPath.Remove(Application.CommonAppDataPath.LastIndexOf('\\') + 1);
-					return sPath;
+					return Application.CommonAppDataPath.Remove(Application.CommonAppDataPath.LastIndexOf('\\') + 1);
 				}
 			}
 		#endregion
